@@ -1,0 +1,22 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a session channel of the contract T to the service valueB of the application server
+    /// at valueA (host:port), over net.tcp without security.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            Channel = factory.CreateChannel();
+        }
+
+        /// <summary>
+        /// The channel to the service; under Mono it is connected when it is created.
+        /// </summary>
+        public T Channel { get; private set; }
+    }
+}
