@@ -47,18 +47,13 @@ namespace KNmLdifaBD
             }
             catch (CommunicationException ce)
             {
-                // A communication failure rebuilds the channel, logs in again and retries once. An
-                // exception thrown by the retry is not caught by the sibling handlers and reaches
-                // COM without being wrapped.
-                InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (ret == null) ? DBNull.Value : ret;
+                // AS_ApplyUpdates never retries, because the delta may already have been applied
+                // on the server.
+                throw new System.Runtime.InteropServices.COMException(ce.Message);
             }
             catch (TimeoutException te)
             {
-                InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (ret == null) ? DBNull.Value : ret;
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -472,24 +467,13 @@ namespace KNmLdifaBD
             }
             catch (CommunicationException ce)
             {
-                // EjecutarSQL retries once after both communication failures and timeouts,
-                // re-casting the input because the variables in the try block are out of scope
-                // here.
-                InicializaServer();
-                object[] pDataIN0 = (object[])pDataIN;
-                object[] pDataOUT0;
-                int datos = com.EjecutarSQL(pDataIN0, out pDataOUT0, out pStError);
-                pDataOUT = pDataOUT0;
-                return datos;
+                // EjecutarSQL never retries, because the statement may already have run on the
+                // server.
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException te)
             {
-                InicializaServer();
-                object[] pDataIN0 = (object[])pDataIN;
-                object[] pDataOUT0;
-                int datos = com.EjecutarSQL(pDataIN0, out pDataOUT0, out pStError);
-                pDataOUT = pDataOUT0;
-                return datos;
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {
@@ -525,8 +509,9 @@ namespace KNmLdifaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call makes a new channel and does not close the one it replaces.
+            // Each call makes a new channel and aborts the one it replaces.
             var discoveryWrapper = new ServiceWrapper<ServiceReference.IKNmLdifaWCF>(valueA, valueB);
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = discoveryWrapper.Channel;
         }
 

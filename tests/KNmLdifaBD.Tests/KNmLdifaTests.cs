@@ -182,16 +182,49 @@ namespace KNmLdifaBD.Tests
         public void LostConnection_RetriedCallsLogInAgain()
         {
             Entrar();
-            object salida;
-            string error;
+            cliente.AS_ApplyUpdates("Turnos", Paquete("t"), -1, out errores, ref owner);
             Reiniciar();
-            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-            Assert.Equal("ana", ((object[])salida)[1]);
-            Reiniciar();
-            Assert.Equal(DBNull.Value, cliente.AS_ApplyUpdates("Turnos", Paquete("t"), -1, out errores, ref owner));
+            object parametros = DBNull.Value;
+            Assert.Equal("t", Encoding.UTF8.GetString((byte[])cliente.AS_GetRecords("Turnos", -1, out registros, 0, "", ref parametros, ref owner)));
             Reiniciar();
             var ex = Assert.Throws<COMException>(() => cliente.BuscarFechaServidor());
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+        }
+
+        [Fact]
+        public void LostReply_UpdatesAreNotSentAgain()
+        {
+            object salida;
+            string error;
+            var consola = new Corte();
+            Console.SetOut(consola);
+            Entrar();
+            consola.Llamada = "EjecutarSQL(";
+            Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "UPDATE Horarios" }, out salida, out error));
+            Entrar();
+            consola.Llamada = "AS_ApplyUpdates(";
+            Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("Horarios", Paquete("h"), -1, out errores, ref owner));
+            Assert.Single(consola.ToString().Split('\n'), linea => linea.StartsWith("EjecutarSQL("));
+            Assert.Single(consola.ToString().Split('\n'), linea => linea.StartsWith("AS_ApplyUpdates("));
+        }
+
+        /// <summary>
+        /// The stand-in server's console: it aborts the session's channel once the call Llamada has
+        /// reached the server, so that the call runs and its reply is lost.
+        /// </summary>
+        private class Corte : StringWriter
+        {
+            public string Llamada;
+
+            public override void WriteLine(string valor)
+            {
+                base.WriteLine(valor);
+                if (Llamada != null && valor.StartsWith(Llamada))
+                {
+                    Llamada = null;
+                    OperationContext.Current.Channel.Abort();
+                }
+            }
         }
 
         private void Reiniciar()
