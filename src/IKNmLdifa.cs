@@ -10,7 +10,7 @@ namespace KNmLdifaBD
     [GuidAttribute("2F4F150B-ADEE-4131-8684-2A1921173780")]
     public interface IKNmLdifa
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

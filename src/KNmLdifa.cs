@@ -28,8 +28,8 @@ namespace KNmLdifaBD
         private object g_data_out;
 
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_Servidor;
+        private String g_Servicio;
         #region "Implementation of Applicaction Server Interface"
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -490,7 +490,7 @@ namespace KNmLdifaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
 
             // This calls the public ProgramLogin, which stores g_data_in again and swallows
             // communication and timeout errors into a 0 return, so a failed reconnect is not
@@ -505,12 +505,12 @@ namespace KNmLdifaBD
         /// Must be called before any other member: until then com is null. The arguments are kept
         /// so InicializaServer can rebuild the channel later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Servicio = pStServicio;
             // Each call makes a new channel and aborts the one it replaces.
-            var discoveryWrapper = new ServiceWrapper<ServiceReference.IKNmLdifaWCF>(valueA, valueB);
+            var discoveryWrapper = new ServiceWrapper<ServiceReference.IKNmLdifaWCF>(pStServidor, pStServicio);
             if (com != null) { ((IClientChannel)com).Abort(); }
             com = discoveryWrapper.Channel;
         }

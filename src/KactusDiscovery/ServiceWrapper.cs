@@ -3,14 +3,14 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel of the contract T to the service valueB of the application server
-    /// at valueA (host:port), over net.tcp without security.
+    /// Opens a session channel of the contract T to the service pStServicio of the application
+    /// server at pStServidor (host:port), over net.tcp without security.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStServicio)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + pStServidor + "/" + pStServicio));
             Channel = factory.CreateChannel();
         }
 
