@@ -83,14 +83,14 @@ namespace KNmLdifaBD
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return ret;
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
@@ -117,7 +117,7 @@ namespace KNmLdifaBD
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, parametros);
@@ -145,7 +145,7 @@ namespace KNmLdifaBD
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -170,7 +170,7 @@ namespace KNmLdifaBD
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -195,7 +195,7 @@ namespace KNmLdifaBD
             {
                 throw new System.Runtime.InteropServices.COMException(fex.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
