@@ -69,7 +69,7 @@ namespace KNmLdifaBD
             if (CommandText == null) { CommandText = ""; }
             if (Params is DBNull) { Params = ""; }
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull)) { parametros = (object[])Params; }
+            if (Params is object[]) { parametros = (object[])Params; }
             else { parametros = new object[1] { Params }; }
             try
             {
@@ -264,13 +264,13 @@ namespace KNmLdifaBD
             {
                 // Communication and timeout failures are reported through the out values with a 0
                 // result instead of an exception; InicializaServer depends on this not throwing.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ce.Message;
                 return (0);
             }
             catch (TimeoutException te)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = te.Message;
                 return (0);
             }
@@ -405,8 +405,7 @@ namespace KNmLdifaBD
             try
             {
                 object[] datos = (object[])pDataIN;
-                int datret = com.GenerarRMT(datos);
-                return datret;
+                return com.GenerarRMT(datos);
             }
             catch (FaultException fex)
             {
