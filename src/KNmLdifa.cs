@@ -30,7 +30,7 @@ namespace KNmLdifaBD
         private String g_Txterror;
         private String g_Servidor;
         private String g_Servicio;
-        #region "Implementation of Applicaction Server Interface"
+        #region "Implementation of Application Server Interface"
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -376,10 +376,10 @@ namespace KNmLdifaBD
             try
             {
                 object[] datos = (object[])pArrPrograma;
-                object[] datos0;
-                com.BuscarPathProgramaArreglo(datos, pStParams, pStTipUsua, pStCodUsua, out datos0);
+                object[] _out;
+                com.BuscarPathProgramaArreglo(datos, pStParams, pStTipUsua, pStCodUsua, out _out);
 
-                pDataOUT = datos0;
+                pDataOUT = _out;
             }
             catch (FaultException fex)
             {
@@ -454,11 +454,11 @@ namespace KNmLdifaBD
         {
             try
             {
-                object[] pDataIN0 = (object[])pDataIN;
-                object[] pDataOUT0;
-                int datos = com.EjecutarSQL(pDataIN0, out pDataOUT0, out pStError);
-                pDataOUT = pDataOUT0;
-                return datos;
+                object[] datos = (object[])pDataIN;
+                object[] _out;
+                int datRet = com.EjecutarSQL(datos, out _out, out pStError);
+                pDataOUT = _out;
+                return datRet;
             }
             catch (System.ServiceModel.FaultException fex)
             {
